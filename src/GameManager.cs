@@ -625,10 +625,10 @@ public class GameManager : MonoBehaviour
 
                 cardPile.Add(card);
             }
-
-            card.ChangeOrder(cardPile.Count * 2);
-            card.CanCarry = false;
         }
+
+        card.ChangeOrder(cardPile.Count * 2);
+        card.CanCarry = false;
 
         End:
         CreateNewCard();
