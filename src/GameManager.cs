@@ -89,8 +89,8 @@ public class GameManager : MonoBehaviour
     public int Level = 1;
 
     /// <summary>
-    /// Cumulative experience thresholds: Level n ends at xpNeeds[n - 1]. The level arithmetic
-    /// indexes past the end once Level exceeds the array length.
+    /// Cumulative experience thresholds: Level n ends at xpNeeds[n - 1]. Level stops at the array
+    /// length.
     /// </summary>
     private int[] xpNeeds = {250, 5000, 30000, 100000, 10000000};
 
@@ -102,7 +102,7 @@ public class GameManager : MonoBehaviour
     private ShowOptions unityRewardedOptions;
 
     /// <summary>
-    /// currentAddLevel counts the intermediate milestones already reached inside the current level;
+    /// currentAddLevel is the number of the next intermediate milestone inside the current level;
     /// it is reset to 1 on each level-up.
     /// </summary>
     private int currentAddLevel = 1, totalAddLevel = 1;
@@ -204,8 +204,9 @@ public class GameManager : MonoBehaviour
             float xpInThisLevel = Experience - prevXP;
             float ratio = xpInThisLevel / (xpNeeds[Level - 1] - prevXP);
             // With no saved value, the milestone count is taken from the ratio in steps of 1 /
-            // 2^(Level-1). At Level 2 and ratio 0.5, that step is 0.5, so the count is 1.
-            currentAddLevel = PlayerPrefs.GetInt("CurrentAddLevel", (int) (ratio / (1 / (Mathf.Pow(2, Level - 1)))));
+            // 2^(Level-1), plus one for the next milestone. At Level 2 and ratio 0.5, that step is
+            // 0.5, so the count is 2.
+            currentAddLevel = PlayerPrefs.GetInt("CurrentAddLevel", (int) (ratio / (1 / (Mathf.Pow(2, Level - 1)))) + 1);
             print(currentAddLevel);
             ScreensManager.Instance.UpdateLevelUp(Level - 1, ratio);
         }
@@ -654,13 +655,14 @@ public class GameManager : MonoBehaviour
 
         // Only one level is gained per drop, even when the experience jumps past several
         // thresholds.
-        if (Experience >= thisLevelMaxXP)
+        if (Experience >= thisLevelMaxXP && Level < xpNeeds.Length)
         {
             StartCoroutine(ScreensManager.Instance.LevelUp(Level));
             SoundManager.Instance.PlaySound(5);
             Level++;
             currentAddLevel = 1;
             PlayerPrefs.SetInt("Level", Level);
+            PlayerPrefs.SetInt("CurrentAddLevel", currentAddLevel);
         }
         else
         {

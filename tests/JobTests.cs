@@ -113,6 +113,15 @@ public class JobTests : SceneTest
         screen = Play("drag pile 1");
         Assert.Contains("Stars: 3\nLevel text: You've passed a level and got 1 Star!", screen);
         Assert.Equal(2, PlayerPrefs.GetInt("Level"));
+
+        // Level 5 is the last: passing its threshold keeps it, and the next start still plays.
+        PlayerPrefs.SetInt("Level", 5);
+        PlayerPrefs.SetInt("Experience", 9999995);
+        Saved("4 4", "4");
+        Start();
+        Play("tap PlayGame", "drag pile 0");
+        Assert.Equal(5, PlayerPrefs.GetInt("Level"));
+        Assert.Contains("screen: Main screen", Start());
     }
 
     [Fact]
