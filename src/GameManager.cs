@@ -129,11 +129,11 @@ public class GameManager : MonoBehaviour
         
         GameAnalytics.Initialize();
         string appId = "YOUR_ADMOB_APP_ID";
-        string rewardedId = "YOUR_BANNER_AD_UNIT_ID";
+        string bannerId = "YOUR_BANNER_AD_UNIT_ID";
         string interstitialId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
         
         MobileAds.Initialize(appId);
-        banner = new BannerView(rewardedId, AdSize.Banner, AdPosition.Bottom);
+        banner = new BannerView(bannerId, AdSize.Banner, AdPosition.Bottom);
         interstitialAd = new InterstitialAd(interstitialId);
         rewardedAd = RewardBasedVideoAd.Instance;
         // When starReward is set the ad grants two stars, otherwise it refunds one discard and
