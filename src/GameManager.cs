@@ -12,10 +12,10 @@ using UnityEngine.UI;
 public class GameManager : MonoBehaviour
 {
     /// <summary>
-    /// Indexed by maxPower - 1; each entry lists the rows of meta a new card may be drawn from. Row
-    /// 0 is used only at maxPower 1, so a fresh game deals only from meta[0].
+    /// Indexed by maxPower - 1; each entry lists the rows of valueRows a new card may be drawn
+    /// from. Row 0 is used only at maxPower 1, so a fresh game deals only from valueRows[0].
     /// </summary>
-    private List<int[]> metaLists = new List<int[]>()
+    private List<int[]> rowsByPower = new List<int[]>()
     {
         new[] {0},
         new[] {1},
@@ -32,10 +32,10 @@ public class GameManager : MonoBehaviour
 
 
     /// <summary>
-    /// Card values as pool names, one row per difficulty step; a row is picked through metaLists,
-    /// then a value is picked uniformly from that row.
+    /// Card values as pool names, one row per difficulty step; a row is picked through
+    /// rowsByPower, then a value is picked uniformly from that row.
     /// </summary>
-    private List<string[]> meta = new List<string[]>()
+    private List<string[]> valueRows = new List<string[]>()
     {
         new[] {"2"},
         new[] {"2", "4"},
@@ -793,11 +793,11 @@ public class GameManager : MonoBehaviour
         firstStartPlaceCard.Glow.SetActive(false);
 
         // maxPower starts at 1, so powerDiff starts at 0; maxPower above 11 would index past the
-        // end of metaLists.
+        // end of rowsByPower.
         var powerDiff = maxPower - 1;
-        int roll = metaLists[powerDiff][UnityEngine.Random.Range(0, metaLists[powerDiff].Length)];
+        int roll = rowsByPower[powerDiff][UnityEngine.Random.Range(0, rowsByPower[powerDiff].Length)];
 
-        string nextValue = meta[roll][UnityEngine.Random.Range(0, meta[roll].Length)];
+        string nextValue = valueRows[roll][UnityEngine.Random.Range(0, valueRows[roll].Length)];
 
         // From Level 4 up: a wild card about 3% of the time, and -2 on a separate roll below 6%.
         // At Level 3, only the wild card can appear.
