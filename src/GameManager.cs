@@ -677,16 +677,16 @@ public class GameManager : MonoBehaviour
         StartCoroutine(ScoreAnimation(.3f, newScore));
 
         // The game ends only when every pile is full.
-        int maxPiles = 0;
+        int fullPiles = 0;
         for (int i = 0; i < cardPiles.Count; i++)
         {
             if (cardPiles[i].Count == pileSize)
             {
-                maxPiles++;
+                fullPiles++;
             }
         }
 
-        if (maxPiles == cardPiles.Count)
+        if (fullPiles == cardPiles.Count)
         {
             GameOver();
         }

@@ -60,7 +60,7 @@ public class ObjectPool : MonoBehaviour
 	}
 
 	[SerializeField] private List<Pool> pools;
-	public Dictionary<string, Pool> staticPool;
+	public Dictionary<string, Pool> poolsByName;
 
 	private void Awake()
 	{
@@ -73,12 +73,12 @@ public class ObjectPool : MonoBehaviour
 			Instance = this;
 		}
 
-		staticPool = new Dictionary<string, Pool>(pools.Count);
+		poolsByName = new Dictionary<string, Pool>(pools.Count);
 		for (int i = 0; i < pools.Count; i++)
 		{
 			pools[i].Init();
 			// Pool names must be unique; a duplicate name makes Dictionary.Add throw.
-			staticPool.Add(pools[i].name, pools[i]);
+			poolsByName.Add(pools[i].name, pools[i]);
 		}
 	}
 
@@ -94,12 +94,12 @@ public class ObjectPool : MonoBehaviour
 	{
 		// An unknown name logs an error and returns null, so callers that read a component from
 		// the result will fail.
-		if (!staticPool.ContainsKey(poolName))
+		if (!poolsByName.ContainsKey(poolName))
 		{
 			Debug.LogErrorFormat("The pool with name {0} does not exist!", poolName);
 			return null;
 		}
-		GameObject result = staticPool[poolName].GetNextObject();
+		GameObject result = poolsByName[poolName].GetNextObject();
 		result.transform.position = position;
 		result.transform.rotation = rotation;
 		// The position and rotation are set before activation, so OnEnable runs with the new
@@ -114,15 +114,15 @@ public class ObjectPool : MonoBehaviour
 	/// </summary>
 	public void ForEach(string poolName, Action<GameObject> action)
 	{
-		if (!staticPool.ContainsKey(poolName))
+		if (!poolsByName.ContainsKey(poolName))
 		{
 			Debug.LogErrorFormat("The pool with name {0} does not exist!", poolName);
 			return;
 		}
 
-		for (int i = 0; i < staticPool[poolName].objects.Count; i++)
+		for (int i = 0; i < poolsByName[poolName].objects.Count; i++)
 		{
-			action(staticPool[poolName].objects[i]);
+			action(poolsByName[poolName].objects[i]);
 		}
 	}
 }

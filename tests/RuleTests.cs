@@ -17,7 +17,7 @@ public class RuleTests : SceneTest
         string screen = Play("drag pile 0");
         Assert.Contains("pile 0: 32\n", screen);
         Assert.Contains("Score: 168", screen);
-        Assert.Contains(ObjectPool.Instance.staticPool["Mult"].objects, o => o.GetComponentInChildren<Text>().text == "x3");
+        Assert.Contains(ObjectPool.Instance.poolsByName["Mult"].objects, o => o.GetComponentInChildren<Text>().text == "x3");
 
         // 4096 clears the pile and scores only the cards below it: (1 merge + 1 card) x 4.
         screen = Play("drag pile 1");

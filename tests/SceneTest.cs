@@ -49,5 +49,5 @@ public abstract class SceneTest
     }
 
     protected static bool PoolShowsSet(string set) =>
-        new[] { "2", "2048" }.All(value => ObjectPool.Instance.staticPool[value].objects.All(o => o.GetComponent<SpriteRenderer>().sprite.name == set));
+        new[] { "2", "2048" }.All(value => ObjectPool.Instance.poolsByName[value].objects.All(o => o.GetComponent<SpriteRenderer>().sprite.name == set));
 }
