@@ -85,7 +85,6 @@ public class StoreContent : MonoBehaviour
             // rotation.
             tweener = setImage.transform.DORotate(Vector3.up * 360.0f, 5.0f, RotateMode.FastBeyond360).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnKill(() => setImage.transform.rotation = Quaternion.identity);
 
-            Transform button = setPanel.transform.GetChild(2);
             setPanel.SetActive(true);
         }
     }
